@@ -11,7 +11,7 @@ namespace Microsoft.Practices.CompositeUI
 {
     public class WorkItem
     {
-        private Builder _builder;
+        private Builder _builder = new Builder();
         private WorkItem _parent;
         private ServiceCollection _services;
         private ManagedObjectCollection<object> _items;
