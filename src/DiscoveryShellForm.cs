@@ -357,6 +357,9 @@ namespace NORRATRA.Shell
         private void DoSplash()
         {
             _splash = new Splash();
+            System.Windows.Forms.Timer splashTimer = new System.Windows.Forms.Timer();
+            splashTimer.Tick += new EventHandler(this.setSplashMessage);
+            splashTimer.Start();
             _splash.ShowDialog();
         }
 
