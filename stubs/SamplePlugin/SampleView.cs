@@ -77,10 +77,10 @@ namespace SamplePlugin
         [EventSubscription("topic://Sample/Dictionary", Thread = ThreadOption.UserInterface)]
         public void OnSampleDictionary(object sender, DictionaryEventArgs e)
         {
-            string text = string.Empty;
+            string text = "Dictionary:";
             foreach (KeyValuePair<string, object> kvp in e.Data)
             {
-                text = text + kvp.Key + "=" + kvp.Value + " ";
+                text = text + " " + kvp.Key + "=" + kvp.Value;
             }
             this.ShowMessage(text);
         }
