@@ -62,6 +62,41 @@ namespace NORRATRA.Core
             this._applications = apps.ToArray();
         }
 
+        /// <summary>The plugins of the user's applications and the private plugins, each once.</summary>
+        internal List<NORRATRAPlugin> getAllPlugins()
+        {
+            List<NORRATRAPlugin> plugins = new List<NORRATRAPlugin>();
+            if (this._applications != null)
+            {
+                foreach (NORRATRAApplication a in this._applications)
+                {
+                    addOnce(plugins, a.Plugins);
+                }
+            }
+            addOnce(plugins, this._plugins);
+            return plugins;
+        }
+
+        private static void addOnce(List<NORRATRAPlugin> plugins, NORRATRAPlugin[] more)
+        {
+            if (more == null)
+            {
+                return;
+            }
+            foreach (NORRATRAPlugin p in more)
+            {
+                bool known = false;
+                foreach (NORRATRAPlugin k in plugins)
+                {
+                    known = known || k.Id == p.Id;
+                }
+                if (!known)
+                {
+                    plugins.Add(p);
+                }
+            }
+        }
+
         [Obsolete]
         public NORRATRAPluginProperty GetPluginProperty(int pluginId, string name)
         {

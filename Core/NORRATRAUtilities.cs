@@ -197,22 +197,8 @@ namespace NORRATRA.Core
         /// <summary>Files of the plugins of the user's applications and private plugins, each once.</summary>
         public NORRATRAFile[] getFilesToDownload(string logon)
         {
-            List<NORRATRAPlugin> plugins = new List<NORRATRAPlugin>();
             NORRATRAUser user = this.findUser(logon);
-            if (user != null && user.Applications != null)
-            {
-                foreach (NORRATRAApplication a in user.Applications)
-                {
-                    if (a.Plugins != null)
-                    {
-                        plugins.AddRange(a.Plugins);
-                    }
-                }
-            }
-            if (user != null && user.Plugins != null)
-            {
-                plugins.AddRange(user.Plugins);
-            }
+            List<NORRATRAPlugin> plugins = user == null ? new List<NORRATRAPlugin>() : user.getAllPlugins();
             List<NORRATRAFile> files = new List<NORRATRAFile>();
             List<int> ids = new List<int>();
             foreach (NORRATRAPlugin p in plugins)

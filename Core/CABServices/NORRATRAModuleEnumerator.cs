@@ -21,36 +21,13 @@ namespace NORRATRA.Core.CABServices
         public IModuleInfo[] EnumerateModules()
         {
             List<IModuleInfo> modules = new List<IModuleInfo>();
-            List<int> ids = new List<int>();
             NORRATRAUser user = this._util.GetUser();
-
-            if (user == null)
-                return modules.ToArray();
-
-            if (user.Applications != null)
+            if (user != null)
             {
-                foreach (NORRATRAApplication application in user.Applications)
-                    this.AddPlugins(application.Plugins, ids, modules);
+                foreach (NORRATRAPlugin plugin in user.getAllPlugins())
+                    modules.Add(new NORRATRADependentModuleInfo(plugin));
             }
-
-            this.AddPlugins(user.Plugins, ids, modules);
-
             return modules.ToArray();
-        }
-
-        private void AddPlugins(NORRATRAPlugin[] plugins, List<int> ids, List<IModuleInfo> modules)
-        {
-            if (plugins == null)
-                return;
-
-            foreach (NORRATRAPlugin plugin in plugins)
-            {
-                if (ids.Contains(plugin.Id))
-                    continue;
-
-                ids.Add(plugin.Id);
-                modules.Add(new NORRATRADependentModuleInfo(plugin));
-            }
         }
     }
 }
