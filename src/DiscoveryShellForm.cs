@@ -352,6 +352,7 @@ namespace NORRATRA.Shell
             c.Click -= new EventHandler(this.Child_Click);
             c.ControlAdded -= new ControlEventHandler(this.Child_ControlAdded);
             c.ControlRemoved -= new ControlEventHandler(this.Child_ControlRemoved);
+            c.HelpRequested -= new HelpEventHandler(this.c_HelpRequested);
         }
 
         private void DoSplash()
@@ -1138,6 +1139,7 @@ namespace NORRATRA.Shell
                                 if (prop != null)
                                 {
                                     System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binFrmt = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                                    binFrmt.Binder = new Strategies.NORRATRAPropertyBinder(pi.PropertyType);
                                     System.IO.MemoryStream memStrm = new System.IO.MemoryStream(prop.Value);
 
                                     try
@@ -1169,7 +1171,8 @@ namespace NORRATRA.Shell
                         foreach (NORRATRAConfigurablePropertyAttribute cpa in pi.GetCustomAttributes(typeof(NORRATRAConfigurablePropertyAttribute), true))
                         {
                             NORRATRAPlugin p = kvp.Key;
-                            SetProp(((NORRATRAObject)p).Id, pi.Name, GetSerializedBytes(pi.GetValue(kvp.Value, null)), this.workItem);
+                            object v = pi.GetValue(kvp.Value, null);
+                            if (v != null) SetProp(((NORRATRAObject)p).Id, pi.Name, GetSerializedBytes(v), this.workItem);
                         }
                     }
                 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Web;
 using System.Windows.Forms;
@@ -67,7 +68,7 @@ namespace NORRATRA.Tests
         }
 
         [Fact]
-        public void ConfigurationStrategy_SetsTheUsersValueOfAConfigurableProperty()
+        public void ConfigurationStrategy_SetsTheUsersValueOfAConfigurableProperty_AndRefusesAnotherType()
         {
             NORRATRAUser user = NORRATRAUtilities.Instance().GetUser();
             NORRATRAPluginProperty pp = new NORRATRAPluginProperty();
@@ -80,6 +81,10 @@ namespace NORRATRA.Tests
             user.AddPluginProperty(pp);
             new NORRATRAConfigurationStrategy().BuildUp(new LastInChain(), typeof(SampleView), this._view, null);
             Assert.Equal("Bonjour", this._view.Greeting);
+            bytes = new MemoryStream();
+            new BinaryFormatter().Serialize(bytes, new System.Collections.ArrayList());
+            pp.Property.Value = bytes.ToArray();
+            Assert.Throws<SerializationException>(delegate { new NORRATRAConfigurationStrategy().BuildUp(new LastInChain(), typeof(SampleView), this._view, null); });
         }
 
         [Fact]

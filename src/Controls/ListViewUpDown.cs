@@ -151,7 +151,7 @@ namespace NORRATRA.Shell.Controls
         private void ContextMenu_Popup(object sender, EventArgs e)
         {
             // Reset the context menu as a convenience
-            if (this.Items.Count > 1 && this.SelectedIndices.Count == 1)
+            if (_upDownEnabled && this.Items.Count > 1 && this.SelectedIndices.Count == 1)
             {
                 _miMoveUp.Enabled = true;
                 _miMoveDown.Enabled = true;

@@ -49,6 +49,7 @@ namespace NORRATRA.Shell.Strategies
                     continue;
                 }
                 BinaryFormatter b = new BinaryFormatter();
+                b.Binder = new NORRATRAPropertyBinder(pi.PropertyType);
                 MemoryStream m = new MemoryStream(pp.Value);
 
                 try
