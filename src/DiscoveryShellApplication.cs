@@ -69,7 +69,7 @@ namespace NORRATRA.Shell
             RootWorkItem.Services.AddNew<AuthenticateUser, IAuthenticationService>();
 
             // Add our configuration strategy
-            Addbuilder_Strategies(_builder);
+            AddConfigurationStrategy(_builder);
         }
 
         /// <summary>
@@ -95,7 +95,7 @@ namespace NORRATRA.Shell
                     true);
             }
 
-            // ensure user has a record in teh database for preferences
+            // ensure user has a record in the database for preferences
             NORRATRAUser user = _util.GetUser();
             if (user == null)
             {
@@ -127,7 +127,7 @@ namespace NORRATRA.Shell
             splash.Abort();
         }
 
-        private void Addbuilder_Strategies(Builder builder)
+        private void AddConfigurationStrategy(Builder builder)
         {
             base.AddBuilderStrategies(builder);
             this._builder.Strategies.AddNew<NORRATRAConfigurationStrategy>(BuilderStage.Initialization);
@@ -334,8 +334,7 @@ namespace NORRATRA.Shell
 
         private static void Application_ThreadException(object sender, ThreadExceptionEventArgs e)
         {
-            Exception exception = e.Exception;
-            HandleException(exception);
+            HandleException(e.Exception);
         }
 
         private static string BuildExceptionString(Exception exception)
