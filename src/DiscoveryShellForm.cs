@@ -264,8 +264,8 @@ namespace NORRATRA.Shell
                 //refresh menu items
                 this._miShowAnother.Visible = (this._clickedPlugin != null && this._clickedPlugin.MultipleInstance);
                 this._miPause.Checked = (this._clickedWorkItem != null && this._clickedWorkItem is NORRATRAWorkItem && ((NORRATRAWorkItem)this._clickedWorkItem).Frozen);
-                ILSGJobProgressMonitor[] _monitors = GetMonitors();
-                this._miCancel.Visible = (_monitors != null && _monitors.Length > 0);
+                ILSGJobProgressMonitor[] monitors = GetMonitors();
+                this._miCancel.Visible = (monitors != null && monitors.Length > 0);
 
                 _smartPartContextMenu.Show(args.SmartPart, args.Position);
             }
@@ -332,7 +332,7 @@ namespace NORRATRA.Shell
             c.Click += new EventHandler(this.Child_Click);
             c.ControlAdded += new ControlEventHandler(this.Child_ControlAdded);
             c.ControlRemoved += new ControlEventHandler(this.Child_ControlRemoved);
-            c.HelpRequested += new HelpEventHandler(this.c_HelpRequested);
+            c.HelpRequested += new HelpEventHandler(this.Child_HelpRequested);
 
             AttachToChildren(c);
         }
@@ -352,7 +352,7 @@ namespace NORRATRA.Shell
             c.Click -= new EventHandler(this.Child_Click);
             c.ControlAdded -= new ControlEventHandler(this.Child_ControlAdded);
             c.ControlRemoved -= new ControlEventHandler(this.Child_ControlRemoved);
-            c.HelpRequested -= new HelpEventHandler(this.c_HelpRequested);
+            c.HelpRequested -= new HelpEventHandler(this.Child_HelpRequested);
         }
 
         private void DoSplash()
@@ -534,7 +534,7 @@ namespace NORRATRA.Shell
 
         private List<NORRATRAPlugin> getMultipleInstancePlugins()
         {
-            List<NORRATRAPlugin> _plugins = new List<NORRATRAPlugin>();
+            List<NORRATRAPlugin> plugins = new List<NORRATRAPlugin>();
 
             //go through all the modules, find the multipleinstance plugins
             NORRATRADependentModuleInfo dmi;
@@ -543,10 +543,10 @@ namespace NORRATRA.Shell
                 dmi = (NORRATRADependentModuleInfo)imi;
 
                 if (dmi.Plugin.MultipleInstance)
-                    _plugins.Add(dmi.Plugin);
+                    plugins.Add(dmi.Plugin);
             }
 
-            return _plugins;
+            return plugins;
         }
 
         /// <summary>
@@ -691,14 +691,14 @@ namespace NORRATRA.Shell
             }
         }
 
-        private void SetProp(int plgnID, string propName, byte[] value, WorkItem wi)
+        private void SetProp(int pluginId, string propName, byte[] value, WorkItem wi)
         {
             foreach (KeyValuePair<string, object> kvp in wi.Items)
             {
                 object o = kvp.Value;
                 NORRATRAPlugin p = _util.getPluginFromType(o.GetType());
 
-                if (p != null && p.Id == plgnID)
+                if (p != null && p.Id == pluginId)
                 {
                     foreach (PropertyInfo pi in o.GetType().GetProperties())
                     {
@@ -729,7 +729,7 @@ namespace NORRATRA.Shell
                 if (((NORRATRAWorkItem)kvp.Value).Closed)
                     continue;
 
-                SetProp(plgnID, propName, value, kvp.Value);
+                SetProp(pluginId, propName, value, kvp.Value);
             }
         }
 
@@ -740,15 +740,15 @@ namespace NORRATRA.Shell
 
         private void tsmiCancel_Click(object sender, EventArgs e)
         {
-            ILSGJobProgressMonitor[] _monitors = GetMonitors();
-            if (_monitors != null)
+            ILSGJobProgressMonitor[] monitors = GetMonitors();
+            if (monitors != null)
             {
-                foreach (ILSGJobProgressMonitor _m in _monitors)
+                foreach (ILSGJobProgressMonitor monitor in monitors)
                 {
-                    if (!_m.IsDone)
+                    if (!monitor.IsDone)
                     {
-                        _m.Canceled = true;
-                        _m.JobCancelCallback.Run();
+                        monitor.Canceled = true;
+                        monitor.JobCancelCallback.Run();
                     }
                 }
             }
@@ -761,8 +761,8 @@ namespace NORRATRA.Shell
 
             if (this._clickedWorkItem is NORRATRAWorkItem)
             {
-                NORRATRAWorkItem _lwi = this._clickedWorkItem as NORRATRAWorkItem;
-                _lwi.Frozen = !this._miPause.Checked;
+                NORRATRAWorkItem lwi = this._clickedWorkItem as NORRATRAWorkItem;
+                lwi.Frozen = !this._miPause.Checked;
             }
         }
 
@@ -826,9 +826,7 @@ namespace NORRATRA.Shell
                     }
                 }
 
-                NORRATRAExportFormat _exportFormat = _exportDialog.ExportFormat;
-                
-                byte[] transformedXml = _util.transform(NorratraDoc, exportedPlugins, smartParts, _exportFormat);
+                byte[] transformedXml = _util.transform(NorratraDoc, exportedPlugins, smartParts, _exportDialog.ExportFormat);
                 System.IO.File.WriteAllBytes(_exportDialog.SaveToFilename, transformedXml);
 
 
@@ -910,7 +908,7 @@ namespace NORRATRA.Shell
         public void OnSelectApplications(object sender, EventArgs e)
         {
             List<NORRATRAApplication> listSelectedApps = new List<NORRATRAApplication>();
-            List<string> listDSPNames = new List<string>();
+            List<string> listPluginAssemblyNames = new List<string>();
 
             foreach (ToolStripMenuItem tsmi in this.tsmiApplications.DropDownItems)
             {
@@ -922,26 +920,22 @@ namespace NORRATRA.Shell
             {
                 if (app.Plugins != null)
                 {
-                    foreach (NORRATRAPlugin p in app.Plugins)
+                    foreach (NORRATRAPlugin plugin in app.Plugins)
                     {
-                        NORRATRAPlugin plugin = p;
-
                         List<NORRATRAFile> filelist = plugin.getFilesToDownload();
 
                         if (filelist != null)
                         {
-                            foreach (NORRATRAFile lf in filelist)
+                            foreach (NORRATRAFile file in filelist)
                             {
-                                NORRATRAFile file = lf;
-
                                 if (file.FileName.ToUpper().EndsWith(".DLL"))
                                 {
                                     int idx = file.FileName.LastIndexOf('.');
 
-                                    string dspName = file.FileName.Remove(idx);
+                                    string pluginAssemblyName = file.FileName.Remove(idx);
 
-                                    if (!listDSPNames.Contains(dspName))
-                                        listDSPNames.Add(dspName);
+                                    if (!listPluginAssemblyNames.Contains(pluginAssemblyName))
+                                        listPluginAssemblyNames.Add(pluginAssemblyName);
                                 }
                             }
                         }
@@ -954,24 +948,20 @@ namespace NORRATRA.Shell
 
             if (user.Plugins != null && user.Plugins.Length > 0)
             {
-                foreach (NORRATRAPlugin p in user.Plugins)
+                foreach (NORRATRAPlugin plugin in user.Plugins)
                 {
-                    NORRATRAPlugin plugin = p;
-
                     List<NORRATRAFile> filelist = plugin.getFilesToDownload();
 
                     if (filelist != null)
                     {
-                        foreach (NORRATRAFile lf in filelist)
+                        foreach (NORRATRAFile file in filelist)
                         {
-                            NORRATRAFile file = lf;
-
                             if (file.FileName.ToUpper().EndsWith(".DLL"))
                             {
                                 int idx = file.FileName.LastIndexOf('.');
-                                string dspName = file.FileName.Remove(idx);
-                                if (!listDSPNames.Contains(dspName))
-                                    listDSPNames.Add(dspName);
+                                string pluginAssemblyName = file.FileName.Remove(idx);
+                                if (!listPluginAssemblyNames.Contains(pluginAssemblyName))
+                                    listPluginAssemblyNames.Add(pluginAssemblyName);
                             }
                         }
                     }
@@ -988,7 +978,7 @@ namespace NORRATRA.Shell
                 NORRATRAWorkItem lwi = (NORRATRAWorkItem)kvp.Value;
                 string assemblyName = lwi.GetType().Assembly.GetName().Name;
 
-                if (!listDSPNames.Contains(assemblyName))
+                if (!listPluginAssemblyNames.Contains(assemblyName))
                     lwi.Hide();
                 else
                     lwi.Show();
@@ -1017,7 +1007,7 @@ namespace NORRATRA.Shell
 
         #region Event handlers
 
-        private void c_HelpRequested(object sender, HelpEventArgs hlpevent)
+        private void Child_HelpRequested(object sender, HelpEventArgs hlpevent)
         {
             this._miHelp.PerformClick();
         }
@@ -1170,9 +1160,8 @@ namespace NORRATRA.Shell
                     {
                         foreach (NORRATRAConfigurablePropertyAttribute cpa in pi.GetCustomAttributes(typeof(NORRATRAConfigurablePropertyAttribute), true))
                         {
-                            NORRATRAPlugin p = kvp.Key;
                             object v = pi.GetValue(kvp.Value, null);
-                            if (v != null) SetProp(((NORRATRAObject)p).Id, pi.Name, GetSerializedBytes(v), this.workItem);
+                            if (v != null) SetProp(kvp.Key.Id, pi.Name, GetSerializedBytes(v), this.workItem);
                         }
                     }
                 }
