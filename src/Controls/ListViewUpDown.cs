@@ -9,7 +9,7 @@ namespace NORRATRA.Shell.Controls
         // Required designer variable.
         private System.ComponentModel.IContainer components = null;
 
-        // Declare the declare member and context menu item instances
+        // Declare the context menu item instances
         private MenuItem _miMoveDown;
         private MenuItem _miMoveUp;
         private bool _upDownEnabled = true;
